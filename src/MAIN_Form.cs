@@ -115,6 +115,10 @@ namespace RENVILIN
 
             // 綁定資料變更事件 
             dataGridView1.CellValueChanged += dataGridView1_CellValueChanged;
+            // Mono enters edit mode on a new row's first cell before Rows.Add or OPEN fills it. A
+            // cell set while it is being edited shows its new value, so ending that edit cannot
+            // write the old one back.
+            dataGridView1.CellValueChanged += (s, ev) => { if (dataGridView1.IsCurrentCellInEditMode && dataGridView1.CurrentCellAddress == new Point(ev.ColumnIndex, ev.RowIndex)) dataGridView1.RefreshEdit(); };
 
             // 綁定「行被刪除 的事件」
             dataGridView1.RowsRemoved += dataGridView1_RowsRemoved;
@@ -1847,9 +1851,8 @@ namespace RENVILIN
             // 依欄位名稱逐一填入資料
             for (int j = 0; j < dataGridView1.Columns.Count; j++)
             {
-                // Writing Function at index 2 raises CellValueChanged, which fills the row with
-                // that function's defaults. The later columns are written after it in this loop,
-                // so the file's values replace those defaults.
+                // OPEN detaches CellValueChanged while it reads, so writing Function applies no
+                // defaults and every cell keeps the file's value.
                 string columnName = dataGridView1.Columns[j].Name;
                 string value = cells[j];
 
@@ -1894,6 +1897,7 @@ namespace RENVILIN
 
                     // RowsRemoved runs for the cleared rows.
                     dataGridView1.Rows.Clear();
+                    dataGridView1.CellValueChanged -= dataGridView1_CellValueChanged;
 
                     try
                     {

@@ -7,35 +7,13 @@ namespace RENVILIN.Tests
 {
     public class InterfaceTests
     {
-        // Setting > Interface Setting, filled in and connected as a user does it.
-        internal static void Connect(Ui ui, MAIN_Form main, string resource, string pm, string vt)
-        {
-            ui.On<Interface_Form>(f =>
-            {
-                Ui.Find<TextBox>(f, "Resource_textBox").Text = resource;
-                Ui.Find<ComboBox>(f, "PM_comboBox").SelectedItem = pm;
-                Ui.Find<ComboBox>(f, "VT_comboBox").SelectedItem = vt;
-                Ui.Click(f, "CONNECT_Button");
-                if (f.Visible) f.Close();
-            });
-            var setting = (ToolStripMenuItem)main.MainMenuStrip.Items[0];
-            setting.DropDownItems[0].PerformClick();
-        }
-
-        internal static MAIN_Form OpenMain()
-        {
-            var main = new MAIN_Form();
-            main.Show();
-            return main;
-        }
-
         [Fact]
         public void InterfaceSetting_ConnectsToSimulatedTester()
         {
             Ui.Run(ui =>
             {
-                var main = OpenMain();
-                Connect(ui, main, "TCPIP0::localhost::5025::SOCKET", "5", "2");
+                var main = Ui.Main();
+                ui.Connect(main, "TCPIP0::localhost::5025::SOCKET", "5", "2");
 
                 var link = main.MainMenuStrip.Items[1];
                 Assert.Equal("LINK OK", link.Text);
@@ -54,8 +32,8 @@ namespace RENVILIN.Tests
         {
             Ui.Run(ui =>
             {
-                var main = OpenMain();
-                Connect(ui, main, "NOSUCH::1::INSTR", "1", "2");
+                var main = Ui.Main();
+                ui.Connect(main, "NOSUCH::1::INSTR", "1", "2");
 
                 Assert.StartsWith("Connection failed", Assert.Single(ui.Messages));
                 Assert.Equal("LINK OFF", main.MainMenuStrip.Items[1].Text);

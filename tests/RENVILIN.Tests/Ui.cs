@@ -46,6 +46,9 @@ namespace RENVILIN.Tests
                 thread.Start();
                 ready.WaitOne();
             }
+            GlobalSettings.SelectedPM = GlobalSettings.SelectedVT = "";
+            GlobalSettings.LinkStatus = false;
+            GlobalSettings.Session = null;
             Exception error = null;
             host.Invoke((Action)(() =>
             {
@@ -75,6 +78,7 @@ namespace RENVILIN.Tests
                 string type = form.GetType().Name;
                 if (type == "MessageBoxForm")
                 {
+                    handled.Add(form);
                     Messages.Add((string)form.GetType().GetField("msgbox_text", Any).GetValue(form));
                     form.Close();
                 }
@@ -102,6 +106,59 @@ namespace RENVILIN.Tests
             while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(10); }
         }
 
+        // Opens the main window as the program starts it.
+        public static MAIN_Form Main()
+        {
+            var main = new MAIN_Form();
+            main.Show();
+            return main;
+        }
+
+        // Setting > Interface Setting, filled in and connected as a user does it.
+        public void Connect(MAIN_Form main, string resource, string pm, string vt)
+        {
+            On<Interface_Form>(f =>
+            {
+                Find<TextBox>(f, "Resource_textBox").Text = resource;
+                Find<ComboBox>(f, "PM_comboBox").SelectedItem = pm;
+                Find<ComboBox>(f, "VT_comboBox").SelectedItem = vt;
+                Click(f, "CONNECT_Button");
+                if (f.Visible) f.Close();
+            });
+            ((ToolStripMenuItem)main.MainMenuStrip.Items[0]).DropDownItems[0].PerformClick();
+        }
+
+        // The main window after two default steps were loaded into the simulated tester.
+        public MAIN_Form LoadTwoSteps(string resource)
+        {
+            var main = Main();
+            Connect(main, resource, "4", "2");
+            Click(main, "ADD_Button");
+            Click(main, "ADD_Button");
+            Click(main, "LOAD_Button");
+            return main;
+        }
+
+        public static DataGridView Grid(MAIN_Form main) => Find<DataGridView>(main, "dataGridView1");
+
+        // Edits one cell through the grid's editing control; false when validation refused it.
+        public static bool Edit(DataGridView grid, int row, string column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            if (grid.EditingControl is ComboBox combo) combo.SelectedItem = text;
+            else grid.EditingControl.Text = text;
+            bool accepted = grid.EndEdit();
+            if (!accepted) grid.CancelEdit();
+            return accepted;
+        }
+
+        // Test Page is disabled until a complete Loading; its handler still tells why.
+        public static void ClickTestPage(MAIN_Form main) =>
+            typeof(MAIN_Form).GetMethod("TEST_button_Click", Any).Invoke(main, new object[] { null, EventArgs.Empty });
+
+        public static string Cell(DataGridView grid, int row, string column) => grid.Rows[row].Cells[column].Value?.ToString() ?? "";
+
         public static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
         public static void Click(Control parent, string name) => Find<Button>(parent, name).PerformClick();
@@ -110,6 +167,8 @@ namespace RENVILIN.Tests
         {
             timer.Stop();
             timer.Dispose();
+            // Closed dialogs are disposed here, before Mono would finalize them.
+            foreach (Form form in handled) form.Dispose();
         }
     }
 }

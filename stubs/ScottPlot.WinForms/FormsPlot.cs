@@ -25,8 +25,8 @@ namespace ScottPlot.WinForms
             base.OnPaint(e);
             if (Width < 1 || Height < 1) return;
             // Rendering also records the layout that Plot.GetCoordinates uses.
-            byte[] png = Plot.GetImageBytes(Width, Height, ImageFormat.Png);
-            using (var stream = new MemoryStream(png))
+            byte[] bitmap = Plot.GetImageBytes(Width, Height, ImageFormat.Bmp);
+            using (var stream = new MemoryStream(bitmap))
             using (var image = new Bitmap(stream))
                 e.Graphics.DrawImage(image, 0, 0, Width, Height);
         }

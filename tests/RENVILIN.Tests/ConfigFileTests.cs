@@ -1,14 +1,15 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace RENVILIN.Tests
 {
     public class ConfigFileTests
     {
-        private static string[][] Cells(System.Windows.Forms.DataGridView grid) =>
-            grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>()
-                .Select(r => r.Cells.Cast<System.Windows.Forms.DataGridViewCell>().Select(c => c.Value?.ToString() ?? "").ToArray()).ToArray();
+        private static string[][] Cells(DataGridView grid) =>
+            grid.Rows.Cast<DataGridViewRow>()
+                .Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString() ?? "").ToArray()).ToArray();
 
         [Fact]
         public void Save_ThenOpen_GivesBackTheSameSteps()

@@ -1260,21 +1260,21 @@ namespace RENVILIN
                 {
                     if (editingCol == "Hi_Set")
                     {
-                        if (hiSet < 999.9)
+                        if (hiSet < 999.95)
                             row.Cells["Hi_Set"].Value = hiSet.ToString("F1");
                         else
                             row.Cells["Hi_Set"].Value = hiSet.ToString("F0");
                     }
                     else if (editingCol == "Lo_Set")
                     {
-                        if (loSet < 999.9)
+                        if (loSet < 999.95)
                             row.Cells["Lo_Set"].Value = loSet.ToString("F1");
                         else
                             row.Cells["Lo_Set"].Value = loSet.ToString("F0");
                     }
                     else if (editingCol == "Ref")
                     {
-                        if (refSet < 999.9)
+                        if (refSet < 999.95)
                             row.Cells["Ref"].Value = refSet.ToString("F1");
                         else
                             row.Cells["Ref"].Value = refSet.ToString("F0");
@@ -1366,7 +1366,7 @@ namespace RENVILIN
                             return;
                         }
                     }
-                    if (rampOk && rampOk && waitOk )
+                    if (rampOk && testOk && waitOk )
                     {
                         // Wait must be shorter than Ramp + Test; Ramp 0.1 and Test 0.3 allow a
                         // Wait just below 0.4 s.
@@ -1521,14 +1521,14 @@ namespace RENVILIN
                 {
 
                     // Ramp, Wait, Down, PassHold and GB_Contact get one decimal, so 2 becomes
-                    // "2.0". Test gets one decimal below 999.9 and none from there, so 1000
+                    // "2.0". Test gets one decimal up to 999.9 and none above it, so 1000
                     // becomes "1000". These strings are what LOAD sends and then looks for in the
                     // replies.
                     if (editingCol == "Ramp" && (functionValue == "ACW" || functionValue == "DCW" || functionValue == "IR"))
                     { row.Cells["Ramp"].Value = rampVal.ToString("F1"); }
                     else if (editingCol == "Test")
                     {
-                        if (testVal < 999.9)
+                        if (testVal < 999.95)
                             row.Cells["Test"].Value = testVal.ToString("F1");
                         else
                             row.Cells["Test"].Value = testVal.ToString("F0");
@@ -1593,6 +1593,9 @@ namespace RENVILIN
         {
             // 只監聽數值欄位
             string colName = dataGridView1.CurrentCell.OwningColumn.Name;
+            // The grid may reuse one TextBox editing control for every text cell, so the filter
+            // is removed first and added back only for the numeric columns.
+            if (e.Control is TextBox reused) reused.KeyPress -= OnlyAllowNumericInput;
             if (colName == "Value" || colName == "Hi_Set" || colName == "Lo_Set" || colName == "Ref"
                 || colName == "Ramp" || colName == "Test" || colName == "Wait" || colName == "Down"
                 || colName == "PassHold" || colName=="InitVolt"||colName=="ARC_Set" || colName == "GB_Contact")
@@ -1715,13 +1718,15 @@ namespace RENVILIN
                 foreach (DataGridViewRow row in dataGridView1.Rows)
                 {
                     // Step and the unit cells are never editable by the operator. Freq is locked
-                    // for PM "5" because its rows start as DCW.
+                    // for PM "5" because its rows start as DCW. The IR and GB cells are locked on
+                    // the new row alone, whose Function starts as ACW or DCW.
                     row.Cells["Step"].ReadOnly = true;
                     row.Cells["ValueUnit"].ReadOnly = true;
                     row.Cells["HiUnit"].ReadOnly = true;
                     row.Cells["LoUnit"].ReadOnly = true;
                     row.Cells["RefUnit"].ReadOnly = true;
                     if (GlobalSettings.SelectedPM == "5") row.Cells["Freq"].ReadOnly = true;
+                    if (row.Index != rowIndex) continue;
                     row.Cells["IR_Mode"].ReadOnly = true;
                     row.Cells["GND_Offset"].ReadOnly = true;
                     row.Cells["GB_Contact"].ReadOnly = true;

@@ -698,11 +698,19 @@ namespace RENVILIN
                     int width = formsPlot1.Width;
                     int height = formsPlot1.Height;
 
-                    // The image uses the control's current size in pixels.
-                    var imageBytes = formsPlot1.Plot.GetImageBytes(width, height, ScottPlot.ImageFormat.Png);
+                    try
+                    {
+                        // The image uses the control's current size in pixels, in the format its
+                        // file name's extension names.
+                        var imageBytes = formsPlot1.Plot.GetImageBytes(width, height, ScottPlot.ImageFormats.FromFilename(sfd.FileName));
 
-                    File.WriteAllBytes(sfd.FileName, imageBytes);
-                    MessageBox.Show("已儲存：" + sfd.FileName);
+                        File.WriteAllBytes(sfd.FileName, imageBytes);
+                        MessageBox.Show("已儲存：" + sfd.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("SAVE ERROR：" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 }
             }
         }
@@ -728,7 +736,7 @@ namespace RENVILIN
             Dictionary<char, int> unitMap = new Dictionary<char, int>
             {
                 {'n', -9},
-                {'u', -6}, { 'm', -3 }, { 'B', 1 },{ 'A', 1 }, { 'o', 1 }, {' ', 1  },{'k', 3}, { 'M', 6 },{ 'G', 9 }
+                {'u', -6}, { 'm', -3 }, { 'B', 0 },{ 'A', 0 }, { 'o', 0 }, {' ', 0  },{'k', 3}, { 'M', 6 },{ 'G', 9 }
             };
 
             foreach (char ch in input)

@@ -110,7 +110,7 @@ namespace RENVILIN
                 int decimals = 4 - digits;
                 // With digits -1 this becomes 10^5, so 0.056789 truncates to 0.05678.
                 double scale = Math.Pow(10, decimals);
-                return Math.Floor(value * scale) / scale;
+                return Math.Floor(Math.Round(value * scale, 6)) / scale;
             }
         }
 
@@ -152,12 +152,12 @@ namespace RENVILIN
             if (double.TryParse(valueStr, out var val))
             {
                 // 000.0 – 999.9 MΩ
-                if (val >= 0 && val < 999.9)
+                if (val >= 0 && val < 1000)
                 {
                     return $"{val:000.0} MΩ";
                 }
                 // 1000 – 9999.9 MΩ → показываем в GΩ
-                else if (val >= 1000 && val < 9999.9)
+                else if (val >= 1000 && val < 10000)
                 {
                     double gig = val / 1000;
                     return $"{gig:0.000} GΩ"; // пример: 1.234 GΩ

@@ -45,6 +45,9 @@ namespace RENVILIN.Tests
                     (Ui.Cell(grid, 0, "Value"), Ui.Cell(grid, 0, "Hi_Set"), Ui.Cell(grid, 0, "HiUnit"), Ui.Cell(grid, 0, "IR_Mode")));
                 Assert.True(cells["InitVolt"].ReadOnly && cells["ARC_Func"].ReadOnly && cells["Freq"].ReadOnly);
                 Assert.False(cells["IR_Mode"].ReadOnly);
+                Ui.Click(main, "ADD_Button");
+                Assert.False(cells["IR_Mode"].ReadOnly);
+                Assert.True(grid.Rows[1].Cells["IR_Mode"].ReadOnly);
 
                 Ui.Edit(grid, 0, "Function", "GB");
                 Assert.Equal(("3.00", "A", "60", "0.0"),

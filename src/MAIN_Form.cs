@@ -1594,17 +1594,14 @@ namespace RENVILIN
             // 只監聽數值欄位
             string colName = dataGridView1.CurrentCell.OwningColumn.Name;
             // The grid may reuse one TextBox editing control for every text cell, so the filter
-            // is removed first and added back only for the numeric columns.
-            if (e.Control is TextBox reused) reused.KeyPress -= OnlyAllowNumericInput;
+            // is removed first and added back only for the numeric columns, once.
+            if (e.Control is TextBox reused) reused.KeyPress -= OnlyAllowNumericInput;   // 先移除舊事件（防止重複綁定）
             if (colName == "Value" || colName == "Hi_Set" || colName == "Lo_Set" || colName == "Ref"
                 || colName == "Ramp" || colName == "Test" || colName == "Wait" || colName == "Down"
                 || colName == "PassHold" || colName=="InitVolt"||colName=="ARC_Set" || colName == "GB_Contact")
             {
                 if (e.Control is TextBox tb)
                 {
-                    // The grid reuses one TextBox editing control for its text cells, so the
-                    // handler is removed before it is added to keep it attached only once.
-                    tb.KeyPress -= OnlyAllowNumericInput;           // 先移除舊事件（防止重複綁定）
                     tb.KeyPress += OnlyAllowNumericInput;
                 }
             }

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Ivi.Visa;
 using Xunit;
 
 namespace RENVILIN.Tests
@@ -23,19 +22,6 @@ namespace RENVILIN.Tests
             });
         }
 
-        // A tester whose frequency read-back disagrees with what was sent to it.
-        private class WrongFrequency : IMessageBasedSession, IMessageBasedRawIO
-        {
-            private readonly IMessageBasedSession tester;
-            private bool frequencyAsked;
-            public WrongFrequency(IMessageBasedSession tester) { this.tester = tester; }
-            public IMessageBasedRawIO RawIO => this;
-            public void Write(string message) { frequencyAsked = message.Contains("FREQ ?"); tester.RawIO.Write(message); }
-            public string ReadString() { string reply = tester.RawIO.ReadString(); return frequencyAsked ? "50\n" : reply; }
-            public void Clear() => tester.Clear();
-            public void Dispose() => tester.Dispose();
-        }
-
         [Fact]
         public void Loading_RefusesWithoutStepsWithoutLinkAndOnAReadBackMismatch()
         {
@@ -47,7 +33,8 @@ namespace RENVILIN.Tests
                 Ui.Click(main, "LOAD_Button");
 
                 ui.Connect(main, "TCPIP0::localhost::5025::SOCKET", "4", "2");
-                GlobalSettings.Session = new WrongFrequency(GlobalSettings.Session);
+                // The tester's frequency read-back disagrees with what was sent to it.
+                GlobalSettings.Session = new Rewritten(GlobalSettings.Session, (command, reply) => command.Contains("FREQ ?") ? "50\n" : reply);
                 Ui.Click(main, "ADD_Button");
                 Ui.Click(main, "LOAD_Button");
 

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Ivi.Visa;
 using Xunit;
 
 namespace RENVILIN.Tests
@@ -40,18 +39,6 @@ namespace RENVILIN.Tests
             File.Delete(file);
         }
 
-        // A tester that reports its sweep currents in amps, with no unit prefix.
-        private class CurrentInAmps : IMessageBasedSession, IMessageBasedRawIO
-        {
-            private readonly IMessageBasedSession tester;
-            public CurrentInAmps(IMessageBasedSession tester) { this.tester = tester; }
-            public IMessageBasedRawIO RawIO => this;
-            public void Write(string message) => tester.RawIO.Write(message);
-            public string ReadString() => tester.RawIO.ReadString().Replace("10.0uA", "0.0000100A");
-            public void Clear() => tester.Clear();
-            public void Dispose() => tester.Dispose();
-        }
-
         [Fact]
         public void SweepTools_AutoscaleCursorImageAndRefresh()
         {
@@ -59,7 +46,8 @@ namespace RENVILIN.Tests
             Ui.Run(ui =>
             {
                 var main = ui.LoadTwoSteps("TCPIP0::localhost::5025::SOCKET");
-                GlobalSettings.Session = new CurrentInAmps(GlobalSettings.Session);
+                // The tester reports its sweep currents in amps, with no unit prefix.
+                GlobalSettings.Session = new Rewritten(GlobalSettings.Session, (command, reply) => reply.Replace("10.0uA", "0.0000100A"));
                 Ui.Click(main, "TEST_button");
                 var testPage = Application.OpenForms.OfType<TEST_Form>().Single();
                 ScottPlot.Plot plot = null;
@@ -89,7 +77,7 @@ namespace RENVILIN.Tests
 
                 var lines = plot.GetPlottables().OfType<ScottPlot.Plottables.Scatter>().ToList();
                 Assert.Equal(2, lines.Count);
-                // Amps are scaled to the limit's milliamps: 0.0000100A plots as 0.01 mA.
+                // The current line, added first, scales amps to the limit's milliamps: 0.0000100A plots as 0.01 mA.
                 Assert.All(lines[0].Data.GetScatterPoints().Skip(1), p => Assert.Equal(0.01, p.Y, 9));
                 Assert.Single(plot.GetPlottables().OfType<ScottPlot.Plottables.HorizontalLine>());
                 Assert.Equal("Cursor Off|Cursor On", cursor);

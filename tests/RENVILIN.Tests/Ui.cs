@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using Ivi.Visa;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -170,5 +171,19 @@ namespace RENVILIN.Tests
             // Closed dialogs are disposed here, before Mono would finalize them.
             foreach (Form form in handled) form.Dispose();
         }
+    }
+
+    // A tester whose replies pass through a rewrite, given the last command written and the reply.
+    public sealed class Rewritten : IMessageBasedSession, IMessageBasedRawIO
+    {
+        private readonly IMessageBasedSession tester;
+        private readonly Func<string, string, string> rewrite;
+        private string command = "";
+        public Rewritten(IMessageBasedSession tester, Func<string, string, string> rewrite) { this.tester = tester; this.rewrite = rewrite; }
+        public IMessageBasedRawIO RawIO => this;
+        public void Write(string message) { command = message; tester.RawIO.Write(message); }
+        public string ReadString() => rewrite(command, tester.RawIO.ReadString());
+        public void Clear() => tester.Clear();
+        public void Dispose() => tester.Dispose();
     }
 }

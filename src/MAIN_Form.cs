@@ -57,9 +57,9 @@ namespace RENVILIN
         private System.Windows.Forms.Button ADD_Button;
         private System.Windows.Forms.Button SAVE_Button;
         private System.Windows.Forms.Button OPEN_Button;
-        private System.Windows.Forms.Label Loda_Step_label;
+        private System.Windows.Forms.Label Load_Step_label;
         private System.Windows.Forms.Button TEST_button;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button TEST_PAGE_button;
         private System.Windows.Forms.StatusStrip statusStrip1;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel_Time;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel_Model;
@@ -71,9 +71,9 @@ namespace RENVILIN
             InitializeComponent();
             InitDataGridView();                                                     // 初始化 DataGridView
             this.StartPosition = FormStartPosition.CenterScreen;
-            Loda_Step_label.Visible = false;                                        // 隱藏"步驟載入中" 文字標籤
-            // button1 is hidden at startup.
-            button1.Visible = false;                                                // Test button
+            Load_Step_label.Visible = false;                                        // 隱藏"步驟載入中" 文字標籤
+            // TEST_PAGE_button is hidden at startup.
+            TEST_PAGE_button.Visible = false;                                       // Test button
 
             // TEST_Check holds the load state as text. "0" means no steps, "1" means steps exist
             // but differ from what was last loaded, and "2" means every step was loaded and
@@ -2062,7 +2062,7 @@ namespace RENVILIN
 
                 // LOAD開始
                 int rowCount = 0;    // 計算Data Grid現在 step 數目
-                Loda_Step_label.Visible = true;     // 顯示 Loding Step 說明文字
+                Load_Step_label.Visible = true;     // 顯示 Loading Step 說明文字
 
                 foreach (DataGridViewRow row in dataGridView1.Rows)
                 {
@@ -2075,8 +2075,8 @@ namespace RENVILIN
 
                     
                     // 顯示過場中step數目
-                    Loda_Step_label.Text = $"Step {rowCount} : Loading...";
-                    Loda_Step_label.Refresh();   // 強制畫面馬上更新顯示
+                    Load_Step_label.Text = $"Step {rowCount} : Loading...";
+                    Load_Step_label.Refresh();   // 強制畫面馬上更新顯示
 
                     // ※加入此區塊：選取目前 row 並滾動讓使用者看到
                     dataGridView1.ClearSelection();
@@ -2858,8 +2858,8 @@ namespace RENVILIN
 
         
 
-                //TMP 確定可以關閉處理資料中{Loda_Step_label}，並允許後續動作。
-                Loda_Step_label.Visible = false;
+                //TMP 確定可以關閉處理資料中{Load_Step_label}，並允許後續動作。
+                Load_Step_label.Visible = false;
                 //TMP 確定完整送出所所有 STEP至MAIN 裝置完成 狀態碼GlobalSettings。
                 //TMP STEP - TEST_Check = “2”
                 GlobalSettings.TEST_Check = "2";
@@ -2879,7 +2879,7 @@ namespace RENVILIN
             {
                 // Runs for every return inside the try as well, so the loading label never stays
                 // visible.
-                Loda_Step_label.Visible = false;
+                Load_Step_label.Visible = false;
             }
         }
 
@@ -2926,7 +2926,7 @@ namespace RENVILIN
         /// Opens TEST_Form modally without consulting TEST_Check; the button is hidden in the
         /// constructor.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void TEST_PAGE_button_Click(object sender, EventArgs e)
         {
             TEST_Form testForm = new TEST_Form();
             testForm.ShowDialog();
@@ -2953,9 +2953,9 @@ namespace RENVILIN
             this.ADD_Button = new System.Windows.Forms.Button();
             this.SAVE_Button = new System.Windows.Forms.Button();
             this.OPEN_Button = new System.Windows.Forms.Button();
-            this.Loda_Step_label = new System.Windows.Forms.Label();
+            this.Load_Step_label = new System.Windows.Forms.Label();
             this.TEST_button = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.TEST_PAGE_button = new System.Windows.Forms.Button();
             this.statusStrip1 = new System.Windows.Forms.StatusStrip();
             this.toolStripStatusLabel_Time = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusLabel_Model = new System.Windows.Forms.ToolStripStatusLabel();
@@ -3062,16 +3062,16 @@ namespace RENVILIN
             this.OPEN_Button.UseVisualStyleBackColor = true;
             this.OPEN_Button.Click += new System.EventHandler(this.OPEN_Button_Click);
             // 
-            // Loda_Step_label
+            // Load_Step_label
             // 
-            this.Loda_Step_label.AutoSize = true;
-            this.Loda_Step_label.Font = new System.Drawing.Font("Arial Rounded MT Bold", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Loda_Step_label.ForeColor = System.Drawing.Color.Red;
-            this.Loda_Step_label.Location = new System.Drawing.Point(344, 6);
-            this.Loda_Step_label.Name = "Loda_Step_label";
-            this.Loda_Step_label.Size = new System.Drawing.Size(128, 18);
-            this.Loda_Step_label.TabIndex = 8;
-            this.Loda_Step_label.Text = "Loading... Step";
+            this.Load_Step_label.AutoSize = true;
+            this.Load_Step_label.Font = new System.Drawing.Font("Arial Rounded MT Bold", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.Load_Step_label.ForeColor = System.Drawing.Color.Red;
+            this.Load_Step_label.Location = new System.Drawing.Point(344, 6);
+            this.Load_Step_label.Name = "Load_Step_label";
+            this.Load_Step_label.Size = new System.Drawing.Size(128, 18);
+            this.Load_Step_label.TabIndex = 8;
+            this.Load_Step_label.Text = "Loading... Step";
             // 
             // TEST_button
             // 
@@ -3085,17 +3085,17 @@ namespace RENVILIN
             this.TEST_button.UseVisualStyleBackColor = true;
             this.TEST_button.Click += new System.EventHandler(this.TEST_button_Click);
             // 
-            // button1
+            // TEST_PAGE_button
             // 
-            this.button1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.button1.Font = new System.Drawing.Font("Arial Rounded MT Bold", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.button1.Location = new System.Drawing.Point(767, 609);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(120, 40);
-            this.button1.TabIndex = 10;
-            this.button1.Text = "TEST_PAGE";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.TEST_PAGE_button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.TEST_PAGE_button.Font = new System.Drawing.Font("Arial Rounded MT Bold", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.TEST_PAGE_button.Location = new System.Drawing.Point(767, 609);
+            this.TEST_PAGE_button.Name = "TEST_PAGE_button";
+            this.TEST_PAGE_button.Size = new System.Drawing.Size(120, 40);
+            this.TEST_PAGE_button.TabIndex = 10;
+            this.TEST_PAGE_button.Text = "TEST_PAGE";
+            this.TEST_PAGE_button.UseVisualStyleBackColor = true;
+            this.TEST_PAGE_button.Click += new System.EventHandler(this.TEST_PAGE_button_Click);
             // 
             // statusStrip1
             // 
@@ -3139,9 +3139,9 @@ namespace RENVILIN
             // 
             this.ClientSize = new System.Drawing.Size(1334, 681);
             this.Controls.Add(this.statusStrip1);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.TEST_PAGE_button);
             this.Controls.Add(this.TEST_button);
-            this.Controls.Add(this.Loda_Step_label);
+            this.Controls.Add(this.Load_Step_label);
             this.Controls.Add(this.ADD_Button);
             this.Controls.Add(this.SAVE_Button);
             this.Controls.Add(this.OPEN_Button);

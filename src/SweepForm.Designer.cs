@@ -19,7 +19,7 @@ namespace RENVILIN
             this.Sweep_Button = new System.Windows.Forms.Button();
             this.SAVE_BUTT = new System.Windows.Forms.Button();
             this.label1 = new System.Windows.Forms.Label();
-            this.Statu_label = new System.Windows.Forms.Label();
+            this.Status_label = new System.Windows.Forms.Label();
             this.Refresh_Button = new System.Windows.Forms.Button();
             this.CrosshairToggleButton = new System.Windows.Forms.Button();
             this.Exit_button = new System.Windows.Forms.Button();
@@ -73,16 +73,16 @@ namespace RENVILIN
             this.label1.TabIndex = 3;
             this.label1.Text = "Statu:";
             // 
-            // Statu_label
+            // Status_label
             // 
-            this.Statu_label.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.Statu_label.AutoSize = true;
-            this.Statu_label.Font = new System.Drawing.Font("Arial Unicode MS", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
-            this.Statu_label.Location = new System.Drawing.Point(697, 644);
-            this.Statu_label.Name = "Statu_label";
-            this.Statu_label.Size = new System.Drawing.Size(24, 20);
-            this.Statu_label.TabIndex = 4;
-            this.Statu_label.Text = "---";
+            this.Status_label.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.Status_label.AutoSize = true;
+            this.Status_label.Font = new System.Drawing.Font("Arial Unicode MS", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.Status_label.Location = new System.Drawing.Point(697, 644);
+            this.Status_label.Name = "Status_label";
+            this.Status_label.Size = new System.Drawing.Size(24, 20);
+            this.Status_label.TabIndex = 4;
+            this.Status_label.Text = "---";
             // 
             // Refresh_Button
             // 
@@ -154,7 +154,7 @@ namespace RENVILIN
             this.Controls.Add(this.Exit_button);
             this.Controls.Add(this.CrosshairToggleButton);
             this.Controls.Add(this.Refresh_Button);
-            this.Controls.Add(this.Statu_label);
+            this.Controls.Add(this.Status_label);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.SAVE_BUTT);
             this.Controls.Add(this.Sweep_Button);
@@ -172,7 +172,7 @@ namespace RENVILIN
         private System.Windows.Forms.Button Sweep_Button;
         private System.Windows.Forms.Button SAVE_BUTT;
         private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label Statu_label;
+        private System.Windows.Forms.Label Status_label;
         private System.Windows.Forms.Button Refresh_Button;
         private System.Windows.Forms.Button CrosshairToggleButton;
         private System.Windows.Forms.Button Exit_button;

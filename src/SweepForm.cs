@@ -77,8 +77,8 @@ namespace RENVILIN
                 string[] fields2 = null;
                 string[] sweepfields = null;
 
-                Statu_label.Text = "Data loading...";
-                Statu_label.Visible = true;
+                Status_label.Text = "Data loading...";
+                Status_label.Visible = true;
                 Cursor.Current = Cursors.WaitCursor;
                 // Lets the status text and wait cursor paint before the blocking instrument reads.
                 Application.DoEvents();
@@ -189,7 +189,7 @@ namespace RENVILIN
                     }
 
                     // Shows each field name beside its value, e.g. "MODE:ACW".
-                    Statu_label.Text = fields1[0] + ":" + fields2[0] + "," + fields1[1] + ":" + fields2[1] + "," +
+                    Status_label.Text = fields1[0] + ":" + fields2[0] + "," + fields1[1] + ":" + fields2[1] + "," +
                                        fields1[2] + ":" + fields2[2] + "," + fields1[3] + ":" + fields2[3] + "," +
                                        fields1[4] + ":" + fields2[4];
 

@@ -22,7 +22,7 @@ namespace RENVILIN.Tests
                 string status = null;
                 ui.File(file).On<SweepForm>(f =>
                 {
-                    status = Ui.Find<Label>(f, "Statu_label").Text;
+                    status = Ui.Find<Label>(f, "Status_label").Text;
                     Ui.Click(f, "SAVE_BUTT");
                     Ui.Click(f, "Exit_button");
                 });

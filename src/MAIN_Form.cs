@@ -1061,8 +1061,8 @@ namespace RENVILIN
                         //避免索引指向錯誤而出現警告
                         if (hiOk && refOk)
                         {
-                            double sum2 = hiSet + refSet;
-                            if (sum2 <= minLimit || sum2 > maxLimit)
+                            double sum = hiSet + refSet;
+                            if (sum <= minLimit || sum > maxLimit)
                             {
                                 if (GlobalSettings.SelectedVT == "2")
                                     MessageBox.Show($"Hi_Set + Ref Must be between 0.001 ~ 11");
@@ -1079,10 +1079,10 @@ namespace RENVILIN
                             // W, PM "5" 120 W, and others 100 W. For example, 10 mA × 6.100 kV =
                             // 61 W is rejected on VT "2" and accepted otherwise. A Ref that does
                             // not parse counts as 0.
-                            double HrSum = hiSet + refSet;
+                            double sum = hiSet + refSet;
                             if (GlobalSettings.SelectedVT == "2")
                             {
-                                if (HrSum * valueSet > 50)
+                                if (sum * valueSet > 50)
                                 {
                                     MessageBox.Show($"(Hi_Set + Ref) x Value : Over 50W");
                                     e.Cancel = true;
@@ -1093,7 +1093,7 @@ namespace RENVILIN
                             {
                                 if (GlobalSettings.SelectedPM == "5")
                                 {
-                                    if (HrSum * valueSet > 120)
+                                    if (sum * valueSet > 120)
                                     {
                                         MessageBox.Show($"(Hi_Set + Ref) x Value : Over 120W");
                                         e.Cancel = true;
@@ -1102,7 +1102,7 @@ namespace RENVILIN
                                 }
                                 else
                                 {
-                                    if (HrSum * valueSet > 100)
+                                    if (sum * valueSet > 100)
                                     {
                                         MessageBox.Show($"(Hi_Set + Ref) x Value : Over 100W");
                                         e.Cancel = true;
@@ -1167,8 +1167,8 @@ namespace RENVILIN
                         }
                         if (hiOk && refOk)
                         {
-                            double HRSUM = hiSet + refSet;
-                            if (HRSUM <= minLimit || HRSUM > maxLimit)
+                            double sum = hiSet + refSet;
+                            if (sum <= minLimit || sum > maxLimit)
                             {
                                 MessageBox.Show("Hi_Set + Ref Must be between 0.1 ~ 650");
                                 e.Cancel = true;
@@ -1199,8 +1199,8 @@ namespace RENVILIN
                         }
                         if (hiOk && refOk)
                         {
-                            double HRSUM = hiSet + refSet;
-                            if (HRSUM <= minLimit || HRSUM > maxLimit)
+                            double sum = hiSet + refSet;
+                            if (sum <= minLimit || sum > maxLimit)
                             {
                                 MessageBox.Show("Hi_Set + Ref Must be between 0.01 ~ 80");
                                 e.Cancel = true;
@@ -1333,7 +1333,7 @@ namespace RENVILIN
                 bool initVoltok = double.TryParse(row.Cells["InitVolt"].Value?.ToString(), out initVoltVal);
                 bool gbContactOK = double.TryParse(row.Cells["GB_Contact"].Value?.ToString(), out GBcontactVal);
                 bool hiSetOk = double.TryParse(row.Cells["Hi_Set"].Value?.ToString(), out HiSetVal);
-                bool refOk_1 = double.TryParse(row.Cells["Ref"].Value?.ToString(), out RefVal);
+                bool refOk = double.TryParse(row.Cells["Ref"].Value?.ToString(), out RefVal);
 
                 //Ramp判斷 --- 只判斷ACW/DCW/IR 
                 if (functionValue == "ACW" || functionValue == "DCW" || functionValue == "IR")
@@ -1399,7 +1399,7 @@ namespace RENVILIN
                     // Test may be 0.3 to 1000 s for ACW and DCW, where 1000 is the value LOAD
                     // turns into TTIM OFF. For IR, GB and CONT the range is 0.3 to 999.9 s. For
                     // ACW the long-duration current rule is checked again here.
-                    if (functionValue == "ACW" && hiSetOk && refOk_1)
+                    if (functionValue == "ACW" && hiSetOk && refOk)
 
                     {
                         double sum = HiSetVal + RefVal;
@@ -1783,15 +1783,15 @@ namespace RENVILIN
 
                 // The folder is created if missing so the dialog can open in it; OPEN uses the
                 // same folder.
-                string desktopPath = @"C:\HIPOT_TEST\Setting";
+                string settingPath = @"C:\HIPOT_TEST\Setting";
        
 
                 // 確保資料夾存在
-                if (!Directory.Exists(desktopPath))
-                    Directory.CreateDirectory(desktopPath);
+                if (!Directory.Exists(settingPath))
+                    Directory.CreateDirectory(settingPath);
 
                 // 設定預設儲存路徑
-                saveDialog.InitialDirectory = desktopPath;
+                saveDialog.InitialDirectory = settingPath;
                 if (saveDialog.ShowDialog() == DialogResult.OK)
                 {
                     StringBuilder sb = new StringBuilder();
@@ -1881,14 +1881,14 @@ namespace RENVILIN
             {
                 openDialog.Filter = "Config Files (*.cfg)|*.cfg";
 
-                string desktopPath = @"C:\HIPOT_TEST\Setting";
+                string settingPath = @"C:\HIPOT_TEST\Setting";
 
 
                 // 確保資料夾存在
-                if (!Directory.Exists(desktopPath))
-                    Directory.CreateDirectory(desktopPath);
+                if (!Directory.Exists(settingPath))
+                    Directory.CreateDirectory(settingPath);
                 // 設定預設開啟路徑
-                openDialog.InitialDirectory = desktopPath;
+                openDialog.InitialDirectory = settingPath;
 
                 if (openDialog.ShowDialog() == DialogResult.OK)
                 {
@@ -2538,15 +2538,14 @@ namespace RENVILIN
                         // reaches this branch.
                         if (stepData.Test == "1000")
                         {
-                            string testCmd3;
-                            testCmd3 = "MANu:" + stepData.Function + ":TTIM ";
+                            testCmd = "MANu:" + stepData.Function + ":TTIM ";
 
-                            session.RawIO.Write(testCmd3 + "OFF\r\n");
+                            session.RawIO.Write(testCmd + "OFF\r\n");
 
                             Thread.Sleep(50);  // 等待 50ms（時間可依實際調整）
 
                             // Check value  Test
-                            session.RawIO.Write(testCmd3 + "?\r\n");
+                            session.RawIO.Write(testCmd + "?\r\n");
                             response = session.RawIO.ReadString();
                             if (!response.ToUpper().Contains("OFF"))
                             {

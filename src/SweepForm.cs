@@ -1,7 +1,6 @@
 using ScottPlot;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -174,15 +173,14 @@ namespace RENVILIN
                     }
 
                     SET1_UnitStr = GetUnitSymbol(set1);
-                    int set1UnitNum = GetUnitExponent(set1);
                     SET2_UnitStr = GetUnitSymbol(set2);
                     int set2UnitNum = GetUnitExponent(set2);
 
                     // [5] TOTAL DATA
-                    string totalDataStatu = fields2[4].Trim();
+                    string totalDataText = fields2[4].Trim();
                     // This is the number of records requested. Zero or less skips the loop and
                     // leaves only the origin point.
-                    if (!int.TryParse(totalDataStatu, out int totalDataValue))
+                    if (!int.TryParse(totalDataText, out int totalDataValue))
                     {
                         MessageBox.Show("Failed to parse TOTAL DATA.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
@@ -192,9 +190,6 @@ namespace RENVILIN
                     Status_label.Text = fields1[0] + ":" + fields2[0] + "," + fields1[1] + ":" + fields2[1] + "," +
                                        fields1[2] + ":" + fields2[2] + "," + fields1[3] + ":" + fields2[3] + "," +
                                        fields1[4] + ":" + fields2[4];
-
-                    Stopwatch sw = new Stopwatch();
-                    sw.Start();
 
                     sweepData.Clear();
                     int firstline = 0;
@@ -208,7 +203,7 @@ namespace RENVILIN
                             string cmd = $"SWEep:DATa:SHOW {i}?";
                             session.RawIO.Write(cmd + "\r\n");
 
-                            string weepData = session.RawIO.ReadString();
+                            string recordData = session.RawIO.ReadString();
 
                             if (GlobalSettings.CurrentVisaInterface == GlobalSettings.VisaInterfaceType.RS232 ||
                                 GlobalSettings.CurrentVisaInterface == GlobalSettings.VisaInterfaceType.GPIB ||
@@ -220,17 +215,17 @@ namespace RENVILIN
                                 if (firstline == 0)
                                 {
                                     firstline = 1;
-                                    SWEEP_DATA_TXT.Add(weepData.Trim());
+                                    SWEEP_DATA_TXT.Add(recordData.Trim());
                                 }
-                                string weepData2 = session.RawIO.ReadString();
+                                string recordData2 = session.RawIO.ReadString();
 
 
-                                sweepfields = weepData2.Trim().Split(',');
-                                SWEEP_DATA_TXT.Add(weepData2.Trim());
+                                sweepfields = recordData2.Trim().Split(',');
+                                SWEEP_DATA_TXT.Add(recordData2.Trim());
                             }
                             else if (GlobalSettings.CurrentVisaInterface == GlobalSettings.VisaInterfaceType.USB_TMC)
                             {
-                                string[] lines = weepData.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] lines = recordData.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
 
                                 if (lines.Length >= 2)
                                 {
@@ -251,7 +246,7 @@ namespace RENVILIN
                             }
 
 
-                            if (string.IsNullOrWhiteSpace(weepData))
+                            if (string.IsNullOrWhiteSpace(recordData))
                             {
                                 MessageBox.Show($"The {i} record is empty", "Warring", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 session.Clear();
@@ -366,11 +361,6 @@ namespace RENVILIN
                     times = new double[] { 0 }.Concat(sweepData.Select(dp => dp.Time)).ToArray();
                     voltages = new double[] { 0 }.Concat(sweepData.Select(dp => dp.Voltage)).ToArray();
                     currents = new double[] { 0 }.Concat(sweepData.Select(dp => dp.Current)).ToArray();
-
-                    sw.Stop();
-
-                    double ms = sw.Elapsed.TotalMilliseconds;
-                    double s = sw.Elapsed.TotalSeconds;
 
                     PlotSweepData();
                 }
@@ -721,8 +711,7 @@ namespace RENVILIN
             // Fit all data, then add 10% headroom above the top. A top of 8 becomes 8.8.
             formsPlot1.Plot.Axes.AutoScale();
             var limits = formsPlot1.Plot.Axes.GetLimits();
-            var newTop = limits.Top;
-            formsPlot1.Plot.Axes.Left.Max = newTop * 1.1;
+            formsPlot1.Plot.Axes.Left.Max = limits.Top * 1.1;
             formsPlot1.Refresh();
         }
 

@@ -487,22 +487,22 @@ namespace RENVILIN
                     // "ARC_SPEED"欄位 預設/範圍值可自訂
                     SetComboBoxCell(row, "ARC_Speed", false, new[] { "FAST", "NORMAL", "SLOW" }, defaultValue: "NORMAL");
 
-                    // "COUMN 40"欄位 預設/範圍值可自訂乙個
+                    // "GROUND_Mode"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "GROUND_Mode", false, new[] { "ON", "OFF" }, defaultValue: "ON");
-                    // "COUMN 41"欄位 預設/範圍值可自訂乙個
+                    // "MAX_Hold"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "MAX_Hold", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
-                    // "COUMN 42"欄位 預設/範圍值可自訂乙個
+                    // "CONTACT"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "CONTACT", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
 
-                    // "COUMN 43"欄位 預設/範圍值可自訂乙個
+                    // "FILTER"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "FILTER", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
 
-                    // "COUMN 44"欄位 ACW不回設
+                    // "IR_Mode"欄位 ACW不回設
                     SetComboBoxCell(row, "IR_Mode", true, new string[] { }                                );
-                    // "COUMN 45"欄位 ACW不回設
+                    // "GND_Offset"欄位 ACW不回設
                     SetComboBoxCell(row, "GND_Offset", true, new string[] { }                             );
 
-                    // "COUMN 46"欄位 ACM不回設
+                    // "GB_Contact"欄位 ACW不回設
                     SetCellValue(row, "GB_Contact", "", true);
                 }
                 else if (selectedFunction == "IR")
@@ -558,25 +558,25 @@ namespace RENVILIN
                     // "ARC_Speed"欄位 ACW不回設  
                     SetComboBoxCell(row, "ARC_Speed", true, new string[] { });
 
-                    // "COUMN 40"欄位 預設/範圍值可自訂乙個
+                    // "GROUND_Mode"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "GROUND_Mode", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
-                    // "COUMN 41"欄位 預設/範圍值可自訂乙個
+                    // "MAX_Hold"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "MAX_Hold", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
-                    // "COUMN 42"欄位 SELECTED_PM = "5",CONTACT不顯示
+                    // "CONTACT"欄位 SELECTED_PM = "5",CONTACT不顯示
                     if (GlobalSettings.SelectedPM == "5")
                         SetComboBoxCell(row, "CONTACT", true, new string[] { });
                     else
                         SetComboBoxCell(row, "CONTACT", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
 
-                    // "COUMN 43"欄位 預設/範圍值 12個  除 OFF外 LEVEL1~10 可減X倍粗糙度 10是原始資料
+                    // "FILTER"欄位 預設/範圍值 12個  除 OFF外 LEVEL1~10 可減X倍粗糙度 10是原始資料
                     SetComboBoxCell(row, "FILTER", false,
                     new[] { "OFF", "LEVEL1", "LEVEL2", "LEVEL3", "LEVEL4", "LEVEL5", "LEVEL6", "LEVEL7", "LEVEL8", "LEVEL9", "LEVEL10" }, defaultValue: "OFF");
-                    // "COUMN 44"欄位 IR_mode
+                    // "IR_Mode"欄位 IR_mode
                     SetComboBoxCell(row, "IR_Mode", false, new[] { "STOP_ON_FAIL", "STOP_ON_PASS", "TIMER" }, defaultValue: "STOP_ON_FAIL");
-                    // "COUMN 45"欄位 GND OFFSET
+                    // "GND_Offset"欄位 GND OFFSET
                     SetComboBoxCell(row, "GND_Offset", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
 
-                    // "COUMN 46"欄位 ACW/IR 不回設
+                    // "GB_Contact"欄位 ACW/IR 不回設
                     SetCellValue(row, "GB_Contact", "", true);
                 }
                 else if (selectedFunction == "GB")
@@ -633,23 +633,23 @@ namespace RENVILIN
                     // "ARC_SPEED"欄位 預設/範圍值可自訂
                     SetComboBoxCell(row, "ARC_Speed", true, new string[] { });
 
-                    // "COUMN 40"欄位 GB復歸OFF 預設/範圍值可自訂乙個
+                    // "GROUND_Mode"欄位 GB復歸OFF 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "GROUND_Mode", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
-                    // "COUMN 41"欄位 預設/範圍值可自訂乙個
+                    // "MAX_Hold"欄位 預設/範圍值可自訂乙個
                     SetComboBoxCell(row, "MAX_Hold", false, new[] { "ON", "OFF" }, defaultValue: "OFF");
-                    // "COUMN 42"欄位 GB不顯示
+                    // "CONTACT"欄位 GB不顯示
                     SetComboBoxCell(row, "CONTACT", true, new string[] { });
 
-                    // "COUMN 43"欄位 GB不顯示
+                    // "FILTER"欄位 GB不顯示
                     SetComboBoxCell(row, "FILTER", true, new string[] { });
-                    // "COUMN 44"欄位 IR_mode GB不顯示
+                    // "IR_Mode"欄位 IR_mode GB不顯示
                     SetComboBoxCell(row, "IR_Mode", true, new string[] { });
-                    // "COUMN 45"欄位 GND OFFSET GB不顯示
+                    // "GND_Offset"欄位 GND OFFSET GB不顯示
                     SetComboBoxCell(row, "GND_Offset", true, new string[] { });
 
 
 
-                    // "COUMN 46"欄位 Use GB(mohm)
+                    // "GB_Contact"欄位 Use GB(mohm)
                     SetCellValue(row, "GB_Contact", "0.0", false);
                 }
                 else if (selectedFunction == "CONT")
@@ -704,24 +704,24 @@ namespace RENVILIN
                     // "ARC_SPEED"欄位 預設/範圍值可自訂
                     SetComboBoxCell(row, "ARC_Speed", true, new string[] { });
 
-                    // "COUMN 40"欄位 CONT 強制 ON
+                    // "GROUND_Mode"欄位 CONT 強制 ON
                     SetComboBoxCell(row, "GROUND_Mode", true, new string[] { }, defaultValue: "ON");// 強制 ON
-                                                                                                    // "COUMN 41"欄位 CONT 不設定
+                                                                                                    // "MAX_Hold"欄位 CONT 不設定
                     SetComboBoxCell(row, "MAX_Hold", true, new string[] { });   // 強制 OFF
-                                                                                // "COUMN 42"欄位 CONT 不設定
+                                                                                // "CONTACT"欄位 CONT 不設定
                     SetComboBoxCell(row, "CONTACT", true, new string[] { });       // 強制 OFF
 
-                    // "COUMN 43"欄位 是否濾波乙個 CONT不設定
+                    // "FILTER"欄位 是否濾波乙個 CONT不設定
                     SetComboBoxCell(row, "FILTER", true, new string[] { });
 
-                    // "COUMN 44"欄位 IR_mode CONT不顯示
+                    // "IR_Mode"欄位 IR_mode CONT不顯示
                     SetComboBoxCell(row, "IR_Mode", true, new string[] { });
 
-                    // "COUMN 45"欄位 GND OFFSET CONT不顯示
+                    // "GND_Offset"欄位 GND OFFSET CONT不顯示
                     SetComboBoxCell(row, "GND_Offset", true, new string[] { });
 
 
-                    //"COUMN 46" 欄位 CONT (mohm) 不顯示
+                    //"GB_Contact"欄位 CONT (mohm) 不顯示
                     SetCellValue(row, "GB_Contact", "", true);
                 }
                 else // defult
@@ -1911,7 +1911,7 @@ namespace RENVILIN
                             // count must equal the 28 grid columns. i counts data lines from 1.
                             string[] cells = lines[i].Split(',');
 
-                            // Check++是否與dataGridView1.Columns數量一致
+                            // 是否與dataGridView1.Columns數量一致
                             if (cells.Length != dataGridView1.Columns.Count)
                             {
                                 MessageBox.Show($"Line {i} Wrong number of data fields, loading stopped.");
@@ -1931,7 +1931,7 @@ namespace RENVILIN
                                 break;
                             }
 
-                            // Check++ 依據型號不同檢查哪些功能是不允許執行的
+                            // 依據型號不同檢查哪些功能是不允許執行的
                             if ((GlobalSettings.SelectedPM == "1" && function != "ACW" && function != "CONT") ||
                                 (GlobalSettings.SelectedPM == "2" && (function == "IR" || function == "GB")) ||
                                 (GlobalSettings.SelectedPM == "3" && function == "GB") ||
@@ -2078,7 +2078,7 @@ namespace RENVILIN
                     Load_Step_label.Text = $"Step {rowCount} : Loading...";
                     Load_Step_label.Refresh();   // 強制畫面馬上更新顯示
 
-                    // ※加入此區塊：選取目前 row 並滾動讓使用者看到
+                    // 選取目前 row 並滾動讓使用者看到
                     dataGridView1.ClearSelection();
                     row.Selected = true;
                     dataGridView1.CurrentCell = row.Cells[0]; // 預設聚焦某欄
@@ -2857,10 +2857,9 @@ namespace RENVILIN
 
         
 
-                //TMP 確定可以關閉處理資料中{Load_Step_label}，並允許後續動作。
+                //確定可以關閉處理資料中{Load_Step_label}，並允許後續動作。
                 Load_Step_label.Visible = false;
-                //TMP 確定完整送出所所有 STEP至MAIN 裝置完成 狀態碼GlobalSettings。
-                //TMP STEP - TEST_Check = “2”
+                //確定完整送出所有 STEP至MAIN 裝置完成 狀態碼GlobalSettings。
                 GlobalSettings.TEST_Check = "2";
                 // Reached only when every row passed every read-back. "2" is the one state in
                 // which TEST_button_Click opens the test window.
@@ -2912,7 +2911,7 @@ namespace RENVILIN
                 TEST_Form testForm = new TEST_Form();
 
                 // 訂閱 FormClosed 事件
-                testForm.FormClosed += (s, ev) => this.Show(); // ✅ 顯示主視窗
+                testForm.FormClosed += (s, ev) => this.Show(); // 顯示主視窗
 
                 // The main window is hidden while the test window is open and shown again by the
                 // FormClosed handler above. A new TEST_Form is created for every click.

@@ -16,7 +16,7 @@ namespace RENVILIN
             fromUnit = fromUnit.Trim();
             toUnit = toUnit.Trim();
 
-            // ✅ Current → base: mA
+            // Current → base: mA
             if (toUnit == "mA")
             {
                 // Matching is exact and case-sensitive, so only these spellings convert.
@@ -29,7 +29,7 @@ namespace RENVILIN
                 }
             }
 
-            // ✅ Resistance → base: MΩ
+            // Resistance → base: MΩ
             if (toUnit == "Mohm" || toUnit == "M ohm")
             {
                 // Only the listed spellings match, and any other casing gives NaN.

@@ -188,8 +188,8 @@ namespace RENVILIN
 
                     // Shows each field name beside its value, e.g. "MODE:ACW".
                     Status_label.Text = fields1[0] + ":" + fields2[0] + "," + fields1[1] + ":" + fields2[1] + "," +
-                                       fields1[2] + ":" + fields2[2] + "," + fields1[3] + ":" + fields2[3] + "," +
-                                       fields1[4] + ":" + fields2[4];
+                                        fields1[2] + ":" + fields2[2] + "," + fields1[3] + ":" + fields2[3] + "," +
+                                        fields1[4] + ":" + fields2[4];
 
                     sweepData.Clear();
                     int firstline = 0;
